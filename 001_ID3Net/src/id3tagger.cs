@@ -1,0 +1,156 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace ID3Net
+{
+	public class ID3Tagger
+	{
+		private unsafe ID3_Tag* m_ID3Tag;
+
+		/// <summary>
+		/// Must be called before any setter, since every setter writes through the same tag.
+		/// </summary>
+		public unsafe void Link(string filename)
+		{
+			sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(filename);
+
+			try
+			{
+				// parse the mp3 file and locate the id3 header
+				Module.ID3_Link(this.m_ID3Tag, int8_Ptr, 65535);
+
+				// Freed right after the native call returns, so the call must not keep the
+				// pointer.
+				Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+			}
+			catch (Exception err)
+			{
+				if (int8_Ptr != null)
+				{
+					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+				}
+				throw err;
+			}
+		}
+
+		public unsafe string Album {
+			set {
+				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+
+				try
+				{
+					Module.ID3_AddAlbum(this.m_ID3Tag, int8_Ptr, true);
+
+					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+				}
+				catch (Exception err)
+				{
+					if (int8_Ptr != null)
+					{
+						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					}
+					throw err;
+				}
+			}
+		}
+
+		public unsafe string Year {
+			set {
+				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+
+				try
+				{
+					Module.ID3_AddYear(this.m_ID3Tag, int8_Ptr, true);
+
+					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+				}
+				catch (Exception err)
+				{
+					if (int8_Ptr != null)
+					{
+						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					}
+					throw err;
+				}
+			}
+		}
+
+		public unsafe string Artist {
+			set {
+				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+
+				try
+				{
+					Module.ID3_AddArtist(this.m_ID3Tag, int8_Ptr, true);
+
+					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+				}
+				catch (Exception err)
+				{
+					if (int8_Ptr != null)
+					{
+						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					}
+					throw err;
+				}
+			}
+		}
+
+		public unsafe string Title {
+			set {
+				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+
+				try
+				{
+					Module.ID3_AddTitle(this.m_ID3Tag, int8_Ptr, true);
+
+					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+				}
+				catch (Exception err)
+				{
+					if (int8_Ptr != null)
+					{
+						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					}
+					throw err;
+				}
+			}
+		}
+
+		public unsafe int GenreNumber {
+			set {
+				// Passes the number as unsigned, so a negative value becomes a large number.
+				Module.ID3_AddGenre(this.m_ID3Tag, (uint)value, false);
+			}
+		}
+
+		public unsafe string GenreString {
+			set {
+				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+
+				try
+				{
+					// Here the name is passed as text, unlike GenreNumber which passes a number.
+					Module.ID3_AddGenre(this.m_ID3Tag, int8_Ptr, true);
+				}
+				finally
+				{
+					// Runs whether or not the call throws, so the buffer is freed exactly once.
+					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+				}
+			}
+		}
+
+		public unsafe int Track {
+			set {
+				// The cast keeps only the low byte, so 300 is stored as 44.
+				Module.ID3_AddTrack(this.m_ID3Tag, (byte)value, 1, false);
+			}
+		}
+
+		public void __dtor()
+		{
+			GC.SuppressFinalize(this);
+		}
+	}
+}
