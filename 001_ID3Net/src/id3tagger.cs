@@ -7,6 +7,11 @@ namespace ID3Net
 	{
 		private unsafe ID3_Tag* m_ID3Tag;
 
+		public unsafe ID3Tagger()
+		{
+			this.m_ID3Tag = Module.ID3Tag_New();
+		}
+
 		/// <summary>
 		/// Must be called before any setter, since every setter writes through the same tag.
 		/// </summary>
@@ -144,12 +149,17 @@ namespace ID3Net
 		public unsafe int Track {
 			set {
 				// The cast keeps only the low byte, so 300 is stored as 44.
-				Module.ID3_AddTrack(this.m_ID3Tag, (byte)value, 1, false);
+				Module.ID3_AddTrack(this.m_ID3Tag, (byte)value, 0, false);
 			}
 		}
 
-		public void __dtor()
+		/// <summary>
+		/// Writes the tag into the linked file and frees it.
+		/// </summary>
+		public unsafe void __dtor()
 		{
+			Module.ID3Tag_Update(this.m_ID3Tag);
+			Module.ID3Tag_Delete(this.m_ID3Tag);
 			GC.SuppressFinalize(this);
 		}
 	}

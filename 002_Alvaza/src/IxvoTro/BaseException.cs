@@ -109,13 +109,12 @@ namespace IxvoTro
 		#region Public methods
 
         /// <summary>
-        /// Walks the whole InnerException chain outermost first, one block per exception. The date
-        /// is written without a separator before the first block.
+        /// Walks the whole InnerException chain outermost first, one block per exception.
         /// </summary>
         static public string Format( Exception ex ) {
             StringBuilder sb = new StringBuilder();
 				
-            sb.Append( DateTime.Now.ToShortDateString()  );
+            sb.Append( DateTime.Now.ToShortDateString() + "\r\n" );
 
             Exception excep = ex;
             do {

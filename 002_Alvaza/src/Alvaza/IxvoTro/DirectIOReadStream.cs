@@ -198,7 +198,7 @@ namespace Alvaza.IxvoTro
 
 				// bufAddress + bufPos gives us the address where we can write, bufAddress
 				// is the starting address
-				IntPtr source = (IntPtr)((int)this.bufAddress + this.bufPos);
+				IntPtr source = (IntPtr)((long)this.bufAddress + this.bufPos);
 				Marshal.Copy(source, outputBuffer, destPos, remaining);
 				
 				this.bufPos += remaining;

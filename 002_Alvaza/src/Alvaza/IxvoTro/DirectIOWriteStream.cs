@@ -238,7 +238,7 @@ namespace Alvaza.IxvoTro
 				
 					// bufAddress + bufPos gives us the address where we can write, bufAddress
 					// is the starting address
-					IntPtr dest = (IntPtr)((int)this.bufAddress + this.bufPos);
+					IntPtr dest = (IntPtr)((long)this.bufAddress + this.bufPos);
 					Marshal.Copy(inputBuffer, srcPos, 
 						dest,
 						remaining);

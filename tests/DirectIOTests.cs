@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using Alvaza.IxvoTro;
+using Xunit;
+
+public class DirectIOTests : IDisposable
+{
+	readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+
+	public void Dispose() { Directory.Delete(dir, true); }
+
+	string NewFile(string name, int length)
+	{
+		byte[] data = new byte[length];
+		new Random(length).NextBytes(data);
+		File.WriteAllBytes(Path.Combine(dir, name), data);
+		return Path.Combine(dir, name);
+	}
+
+	static byte[] Head(string file, int count)
+	{
+		byte[] head = new byte[count];
+		using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			stream.Read(head, 0, count);
+		return head;
+	}
+
+	[Fact]
+	public void CopiesWholeBlocksAndAPartialOneThroughBothStreams()
+	{
+		string source = NewFile("source", 3 * 65536 + 1000), copy = Path.Combine(dir, "copy");
+		byte[] buffer = new byte[5000];
+		using (DirectIOReadStream reader = DirectIOReadStream.CreateReadStream(source, FileShare.Read, 4096))
+		using (DirectIOWriteStream writer = DirectIOWriteStream.CreateWriteStream(copy, true))
+		{
+			Assert.Equal(3 * 65536 + 1000, reader.Length);
+			for (int n; (n = reader.Read(buffer, 0, buffer.Length)) > 0; )
+				writer.Write(buffer, 0, n);
+			Assert.Equal(reader.Length, reader.Position);
+			Assert.Equal(reader.Length, writer.Length);
+		}
+		Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(copy));
+	}
+
+	[Fact]
+	public void SeeksFromBeginAndFromCurrent()
+	{
+		string file = NewFile("seek", 20000);
+		byte[] data = File.ReadAllBytes(file), read = new byte[100];
+		using (DirectIOReadStream reader = DirectIOReadStream.CreateReadStream(file, FileShare.None, 4096))
+		{
+			Assert.Equal(8150, reader.Seek(8150, SeekOrigin.Begin));
+			reader.Read(read, 0, 100);
+			Assert.Equal(new ArraySegment<byte>(data, 8150, 100), read);
+			Assert.Equal(4000, reader.Seek(-4250, SeekOrigin.Current));
+			reader.Read(read, 0, 100);
+			Assert.Equal(new ArraySegment<byte>(data, 4000, 100), read);
+			Assert.Throws<ArgumentException>(() => reader.Seek(0, SeekOrigin.End));
+		}
+	}
+
+	[Fact]
+	public void RefusesAMissingFileAndAnUnmappedShare()
+	{
+		Assert.Throws<Exception>(() => DirectIOReadStream.CreateReadStream(Path.Combine(dir, "none"), FileShare.Read));
+		Assert.Throws<NotSupportedException>(() => DirectIOReadStream.CreateReadStream(NewFile("f", 10), FileShare.Write));
+		Assert.Throws<Exception>(() => DirectIOWriteStream.CreateWriteStreamAppend(Path.Combine(dir, "none"), 0));
+	}
+
+	[Fact]
+	public void WithoutTruncationKeepsWholeBlocks()
+	{
+		string file = Path.Combine(dir, "blocks");
+		byte[] data = File.ReadAllBytes(NewFile("data", 70000));
+		using (DirectIOWriteStream writer = DirectIOWriteStream.CreateWriteStream(file, false))
+			writer.Write(data, 0, data.Length);
+		Assert.Equal(2 * 65536, new FileInfo(file).Length);
+		Assert.Equal(data, Head(file, data.Length));
+	}
+
+	[Fact]
+	public void AppendsAtTheGivenEndOfFile()
+	{
+		string file = NewFile("append", 70000);
+		byte[] old = File.ReadAllBytes(file), added = { 1, 2, 3, 4, 5 };
+		using (DirectIOWriteStream writer = DirectIOWriteStream.CreateWriteStreamAppend(file, old.Length))
+		{
+			writer.Write(added, 0, added.Length);
+			Assert.Equal(70005, writer.Length);
+		}
+		byte[] head = Head(file, 70005);
+		Assert.Equal(old, new ArraySegment<byte>(head, 0, 70000));
+		Assert.Equal(added, new ArraySegment<byte>(head, 70000, 5));
+	}
+
+	[Fact]
+	public void FlushWritesTheDataSoFarOnlyWhenObeyed()
+	{
+		string file = Path.Combine(dir, "flush");
+		byte[] data = { 9, 8, 7 };
+		using (DirectIOWriteStream writer = DirectIOWriteStream.CreateWriteStream(file, true))
+		{
+			writer.ObeyFlush = false;
+			writer.Write(data, 0, 3);
+			writer.Flush();
+			Assert.Equal(0, new FileInfo(file).Length);
+			writer.ObeyFlush = true;
+			writer.Flush();
+			Assert.Equal(data, Head(file, 3));
+		}
+		Assert.Equal(data, File.ReadAllBytes(file));
+	}
+}
