@@ -83,8 +83,9 @@ namespace Alvaza.IxvoTro.Collections {
         /// </summary>
         public override void AddRange(ICollection c) {
             // One ItemAdded event fires per element of c, after the whole range is in place. An
-            // empty collection fires nothing.
-            base.AddRange(c);
+            // empty collection fires nothing. base.AddRange would call the InsertRange override,
+            // which raises its own events.
+            base.InsertRange(Count, c);
             if(ItemAddedHandler != null)
                 foreach(Object obj in c)
                     ItemAddedHandler(this, new ItemEventArgs(obj));
@@ -145,7 +146,10 @@ namespace Alvaza.IxvoTro.Collections {
 		/// </summary>
 		public override void Remove(Object obj) {
 			// ItemRemoved fires even when obj was not in the list and nothing was removed.
-			base.Remove(obj);
+			// base.Remove would call the RemoveAt override, which raises its own event.
+			int index = IndexOf(obj);
+			if(index >= 0)
+				base.RemoveAt(index);
 			if(ItemRemovedHandler != null)
                 ItemRemovedHandler(this, new ItemEventArgs(obj));
 		}
@@ -166,11 +170,11 @@ namespace Alvaza.IxvoTro.Collections {
 		/// ArrayList::RemoveRange override.
 		/// </summary>
 		public override void RemoveRange(int index, int count) {
-			// GetRange validates index and count before anything is removed, and it keeps the
-			// removed items for the events.
+			// GetRange validates index and count before anything is removed. It is only a view of
+			// the list, so a copy of it keeps the removed items for the events.
 			ArrayList list = null;
 			if(ItemRemovedHandler != null)
-				list = this.GetRange(index, count);
+				list = new ArrayList(this.GetRange(index, count));
 			base.RemoveRange(index, count);
 			if(ItemRemovedHandler != null)
                 foreach(Object obj in list)
