@@ -309,20 +309,26 @@ DWORD NetShareDel(const WCHAR *server, const WCHAR *netname, DWORD reserved)
 	return 0;
 }
 
-/* Writes into *buffer a pointer to a SHARE_INFO_502 of the share, as Windows does. */
-DWORD NetShareGetInfo(const WCHAR *server, const WCHAR *netname, DWORD level, SHARE_INFO_502 **buffer)
+/* The share of that name, at level 502 on this machine, or the error that says why there is none. */
+static DWORD find_502_share(const WCHAR *server, const WCHAR *netname, DWORD level, struct share **share)
 {
-	struct share *share;
-
 	if (!local_wide_server(server))
 		return ERROR_BAD_NETPATH;
 	if (level != 502)
 		return ERROR_INVALID_LEVEL;
-	share = *find_wide_share(netname);
-	if (share == NULL)
-		return NERR_NetNameNotFound;
-	*buffer = memcpy(malloc(sizeof(SHARE_INFO_502)), &share->info, sizeof(SHARE_INFO_502));
-	return 0;
+	*share = *find_wide_share(netname);
+	return *share ? 0 : NERR_NetNameNotFound;
+}
+
+/* Writes into *buffer a pointer to a SHARE_INFO_502 of the share, as Windows does. */
+DWORD NetShareGetInfo(const WCHAR *server, const WCHAR *netname, DWORD level, SHARE_INFO_502 **buffer)
+{
+	struct share *share;
+	DWORD error = find_502_share(server, netname, level, &share);
+
+	if (error == 0)
+		*buffer = memcpy(malloc(sizeof(SHARE_INFO_502)), &share->info, sizeof(SHARE_INFO_502));
+	return error;
 }
 
 /* Keeps the remark, permissions, maximum uses and security descriptor pointer. */
@@ -330,14 +336,10 @@ DWORD NetShareSetInfo(const WCHAR *server, const WCHAR *netname, DWORD level, co
 	DWORD *parm_err)
 {
 	struct share *share;
+	DWORD error = find_502_share(server, netname, level, &share);
 
-	if (!local_wide_server(server))
-		return ERROR_BAD_NETPATH;
-	if (level != 502)
-		return ERROR_INVALID_LEVEL;
-	share = *find_wide_share(netname);
-	if (share == NULL)
-		return NERR_NetNameNotFound;
+	if (error != 0)
+		return error;
 	free(share->info.remark);
 	share->info.remark = wide_copy(info->remark);
 	share->info.permissions = info->permissions;
