@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Alvaza.IxvoTro;
 using Xunit;
@@ -60,6 +61,35 @@ public class DirectIOTests : IDisposable
 	}
 
 	[Fact]
+	public void ReadsAndSeeksBeyondFourGigabytes()
+	{
+		string file = Path.Combine(dir, "big");
+		long at = (4L << 30) + 65536 - 10;
+		byte[] marker = new byte[20], read = new byte[20];
+		new Random(1).NextBytes(marker);
+		using (FileStream stream = new FileStream(file, FileMode.Create))
+		{
+			stream.Seek(at, SeekOrigin.Begin);
+			stream.Write(marker, 0, 20);
+		}
+		using (DirectIOReadStream reader = DirectIOReadStream.CreateReadStream(file, FileShare.Read))
+		{
+			Assert.Equal(at, reader.Seek(at, SeekOrigin.Begin));
+			Assert.Equal(20, reader.Read(read, 0, 20));
+			Assert.Equal(marker, read);
+			Assert.Equal(reader.Length, reader.Position);
+		}
+	}
+
+	[Fact]
+	public void ReportsAFailedRead()
+	{
+		// Unbuffered reads need whole sectors, so a block of 1000 bytes cannot be read.
+		using (DirectIOReadStream reader = DirectIOReadStream.CreateReadStream(NewFile("odd", 5000), FileShare.Read, 1000))
+			Assert.Throws<Exception>(() => reader.Read(new byte[10], 0, 10));
+	}
+
+	[Fact]
 	public void RefusesAMissingFileAndAnUnmappedShare()
 	{
 		Assert.Throws<Exception>(() => DirectIOReadStream.CreateReadStream(Path.Combine(dir, "none"), FileShare.Read));
@@ -91,6 +121,56 @@ public class DirectIOTests : IDisposable
 		byte[] head = Head(file, 70005);
 		Assert.Equal(old, new ArraySegment<byte>(head, 0, 70000));
 		Assert.Equal(added, new ArraySegment<byte>(head, 70000, 5));
+	}
+
+	[Fact]
+	public void AppendsAndFlushesBeyondFourGigabytes()
+	{
+		string file = Path.Combine(dir, "big");
+		long at = (4L << 30) + 70000;
+		byte[] old = { 7, 7, 7 }, added = { 1, 2, 3, 4, 5 }, read = new byte[13];
+		using (FileStream stream = new FileStream(file, FileMode.Create))
+		{
+			stream.Seek(at - 3, SeekOrigin.Begin);
+			stream.Write(old, 0, 3);
+		}
+		using (DirectIOWriteStream writer = DirectIOWriteStream.CreateWriteStreamAppend(file, at))
+		{
+			writer.Write(added, 0, 5);
+			writer.Flush();
+			writer.Write(added, 0, 5);
+			Assert.Equal(at + 10, writer.Length);
+		}
+		using (FileStream stream = new FileStream(file, FileMode.Open))
+		{
+			stream.Seek(at - 3, SeekOrigin.Begin);
+			stream.Read(read, 0, 13);
+		}
+		Assert.Equal(new byte[] { 7, 7, 7, 1, 2, 3, 4, 5, 1, 2, 3, 4, 5 }, read);
+	}
+
+	[Fact]
+	public void ReportsAFullDisk()
+	{
+		string disk = Directory.CreateDirectory(Path.Combine(dir, "disk")).FullName;
+		Run("mount", "-t tmpfs -o size=64k tmpfs " + disk);
+		try
+		{
+			DirectIOWriteStream writer = DirectIOWriteStream.CreateWriteStream(Path.Combine(disk, "full"), true);
+			Assert.Throws<Exception>(() => writer.Write(new byte[3 * 65536], 0, 3 * 65536));
+			Assert.Throws<Exception>(() => writer.Close());
+		}
+		finally
+		{
+			Run("umount", "-l " + disk);
+		}
+	}
+
+	static void Run(string command, string arguments)
+	{
+		ProcessStartInfo start = new ProcessStartInfo(command, arguments) { UseShellExecute = false };
+		using (Process process = Process.Start(start))
+			process.WaitForExit();
 	}
 
 	[Fact]

@@ -43,6 +43,7 @@ public class Win32SecurityTests : IDisposable
 		AceAccessAllowed ace = Assert.Single(sd.Dacl);
 		Assert.Equal("bob", ace.Sid.Name);
 		Assert.Equal(AccessType.GenericWrite, ace.AccessType);
+		Assert.Equal(2310, Assert.Throws<Win32Exception>(() => Win32Security.SetShareSecurityPermissions(null, "NoShare", "bob", AccessType.GenericRead)).NativeErrorCode);
 	}
 
 	[Fact]

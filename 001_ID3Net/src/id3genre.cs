@@ -39,6 +39,7 @@ namespace ID3Net
 			}
 			set
 			{
+				Marshal.FreeHGlobal((System.IntPtr)this.genreName);
 				this.genreName = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
 			}
 		}

@@ -32,7 +32,8 @@ namespace IxvoTro
 		public BaseException(string sMessage, bool bLog)
 			: this(sMessage, null, bLog)
 		{
-            Log();
+            if (bLog)
+                Log();
 		}
 
 		public BaseException(string sMessage)

@@ -101,8 +101,7 @@ namespace Alvaza.IxvoTro
 		{
 			get 
 			{
-				// Computed in int, so positions beyond 2GB overflow.
-				return bufCurrent * bufSize + bufPos;
+				return (long)bufCurrent * bufSize + bufPos;
 			}
 			set 
 			{
@@ -141,9 +140,9 @@ namespace Alvaza.IxvoTro
 			{
 				this.bufCurrent = bnew;
 				// Set the file pointer.
-                System.IntPtr moveToHigh = new System.IntPtr(0);
+                System.IntPtr moveToHigh = new System.IntPtr((long)this.bufCurrent * bufSize >> 32);
                 Win32File.SetFilePointer(this.fileHandle, 
-                    this.bufCurrent * bufSize,
+                    (int)((long)this.bufCurrent * bufSize),
                     ref moveToHigh,
                     Win32File.MoveMethod.FILE_BEGIN);
 				// signal buffer to be filled
@@ -194,7 +193,7 @@ namespace Alvaza.IxvoTro
 				// A copy never goes past the valid bytes of the block, so at the end of the file
 				// it returns fewer bytes than requested.
 				if(remaining > (this.bufBytes - bufPos))
-					remaining = (int)this.bufBytes - bufPos;
+					remaining = Math.Max((int)this.bufBytes - bufPos, 0);
 
 				// bufAddress + bufPos gives us the address where we can write, bufAddress
 				// is the starting address
@@ -207,7 +206,7 @@ namespace Alvaza.IxvoTro
 				
 				// move to next block
 				if(bufPos == bufSize)
-					this.Seek(((this.bufCurrent+1) * bufSize), SeekOrigin.Begin);
+					this.Seek(((long)(this.bufCurrent+1) * bufSize), SeekOrigin.Begin);
 				else
 				{
 
@@ -338,16 +337,16 @@ namespace Alvaza.IxvoTro
 
 			if(this.bufBytes != this.bufSize)
 			{
-				long bytesLeft = this.Length - (this.bufSize * this.bufCurrent) ;
+				long bytesLeft = this.Length - ((long)this.bufSize * this.bufCurrent) ;
 				// If the file grew since the block was read, the byte count differs, and the block
 				// is re-read from its start.
 				lastPartialBlock = ((int)bytesLeft != this.bufBytes);
 				if(lastPartialBlock) // reset previous block
 				{
 					// Set the file pointer.
-                    System.IntPtr moveToHigh = new System.IntPtr(0);
+                    System.IntPtr moveToHigh = new System.IntPtr((long)this.bufCurrent * bufSize >> 32);
                     Win32File.SetFilePointer(this.fileHandle, 
-                        this.bufCurrent * bufSize,
+                        (int)((long)this.bufCurrent * bufSize),
                         ref moveToHigh,
                         Win32File.MoveMethod.FILE_BEGIN);
 				}
@@ -363,6 +362,8 @@ namespace Alvaza.IxvoTro
 					(uint)this.bufSize,
 					out this.bufBytes, 
 					System.IntPtr.Zero);
+				if(!success)
+					throw new Exception("DirectIOReadStream read failed filename " + _filename);
 				this.bufReady = true;
 			}
 		}

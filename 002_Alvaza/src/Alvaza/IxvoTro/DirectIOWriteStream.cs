@@ -101,7 +101,7 @@ namespace Alvaza.IxvoTro
 			{
 				// bufWritten is the number of blocks that have been written
 				// bufPos is the next writable location in the current buffer
-				return bufPos + bufWritten * bufSize;
+				return bufPos + (long)bufWritten * bufSize;
 			}
 		}
 		
@@ -139,51 +139,56 @@ namespace Alvaza.IxvoTro
 			// Length until it is truncated.
 			if(this.isOpen)
 			{
-				// Whatever is in the output buffer needs to be written out.
-				this.WriteBuffer();
-				// truncate the file to the appropriate length if written 
-				// cannot expand to 3GB due to FILE_FLAG_NO_BUFFERING
+				try
+				{
+					// Whatever is in the output buffer needs to be written out.
+					this.WriteBuffer();
+					// truncate the file to the appropriate length if written 
+					// cannot expand to 3GB due to FILE_FLAG_NO_BUFFERING
 
-				if(!Win32File.SetEndOfFile(this.fileHandle))
-					throw new Exception();
-                // FILE_FLAG_NO_BUFFERING only allows sector-aligned positions, so trimming to an
-                // exact byte length needs a handle opened without that flag.
-                if (_truncateOnClosing)
-			    {
-                    // close the current handle
-                    Win32File.CloseHandle(this.fileHandle);
-                    // reopen the file with a normal mode so that we can set the file pointer far beyond 2G
-                    this.fileHandle = Win32File.CreateFile(this._filename,
-                                 Win32File.DesiredAccess.GENERIC_WRITE,
-                                 Win32File.ShareMode.NotShared,
-                                 System.IntPtr.Zero,
-                                 Win32File.CreationDisposition.OPEN_EXISTING,
-                                 Win32File.FlagsAndAttributes.None,
-                                 System.IntPtr.Zero);
+					if(!Win32File.SetEndOfFile(this.fileHandle))
+						throw new Exception();
+                    // FILE_FLAG_NO_BUFFERING only allows sector-aligned positions, so trimming to an
+                    // exact byte length needs a handle opened without that flag.
+                    if (_truncateOnClosing)
+				    {
+                        // close the current handle
+                        Win32File.CloseHandle(this.fileHandle);
+                        // reopen the file with a normal mode so that we can set the file pointer far beyond 2G
+                        this.fileHandle = Win32File.CreateFile(this._filename,
+                                     Win32File.DesiredAccess.GENERIC_WRITE,
+                                     Win32File.ShareMode.FILE_SHARE_READ,
+                                     System.IntPtr.Zero,
+                                     Win32File.CreationDisposition.OPEN_EXISTING,
+                                     Win32File.FlagsAndAttributes.None,
+                                     System.IntPtr.Zero);
             
-                    // The high half of the position is zero, and Length is cast to int, so the
-                    // truncate position is only correct below 2GB.
-                    System.IntPtr moveToHigh = new System.IntPtr(0);
-                    uint result = Win32File.SetFilePointer(this.fileHandle, 
-                        (int)Length, 
-                        ref moveToHigh, 
-                        Win32File.MoveMethod.FILE_BEGIN);
-                    // SetFilePointer signals failure by returning 0xFFFFFFFF.
-                    if(uint.MaxValue == result ) // -1 means an error
-                    {
-                        uint errno = Win32File.GetLastError();
-                        throw new Exception();
-                    }
+                        // Length is split into the low and the high 32 bits of the position.
+                        System.IntPtr moveToHigh = new System.IntPtr(Length >> 32);
+                        uint result = Win32File.SetFilePointer(this.fileHandle, 
+                            (int)Length, 
+                            ref moveToHigh, 
+                            Win32File.MoveMethod.FILE_BEGIN);
+                        // SetFilePointer signals failure by returning 0xFFFFFFFF.
+                        if(uint.MaxValue == result ) // -1 means an error
+                        {
+                            uint errno = Win32File.GetLastError();
+                            throw new Exception();
+                        }
 
-                    if(!Win32File.SetEndOfFile(this.fileHandle))
-                        throw new Exception();
-			    }
-                Win32File.CloseHandle(this.fileHandle);
-			    // Size zero is required with MEM_RELEASE. It frees the whole region from
-			    // VirtualAlloc.
-			    Win32Alloc.VirtualFree(this.bufAddress, UIntPtr.Zero, Win32Alloc.AllocationType.MEM_RELEASE);
-			    base.Close ();
-			    isOpen = false;
+                        if(!Win32File.SetEndOfFile(this.fileHandle))
+                            throw new Exception();
+				    }
+				}
+				finally
+				{
+                    Win32File.CloseHandle(this.fileHandle);
+				    // Size zero is required with MEM_RELEASE. It frees the whole region from
+				    // VirtualAlloc.
+				    Win32Alloc.VirtualFree(this.bufAddress, UIntPtr.Zero, Win32Alloc.AllocationType.MEM_RELEASE);
+				    base.Close ();
+				    isOpen = false;
+				}
 			}
 		}
 		
@@ -201,9 +206,9 @@ namespace Alvaza.IxvoTro
 				this.WriteBuffer();
 
                 // Reset the file pointer.
-                System.IntPtr moveToHigh = new System.IntPtr(0);
+                System.IntPtr moveToHigh = new System.IntPtr((long)this.bufWritten * bufSize >> 32);
                 Win32File.SetFilePointer(this.fileHandle, 
-                    this.bufWritten * bufSize,
+                    (int)((long)this.bufWritten * bufSize),
                     ref moveToHigh,
                     Win32File.MoveMethod.FILE_BEGIN);
 			}
@@ -353,9 +358,9 @@ namespace Alvaza.IxvoTro
 
 			//
 			// seek to the read position
-			System.IntPtr moveToHigh = new System.IntPtr(0);
+			System.IntPtr moveToHigh = new System.IntPtr((long)bufWritten * bufSize >> 32);
 			Win32File.SetFilePointer(this.fileHandle, 
-				bufWritten * bufSize,
+				(int)((long)bufWritten * bufSize),
 				ref moveToHigh,
 				Win32File.MoveMethod.FILE_BEGIN);
 
@@ -370,11 +375,11 @@ namespace Alvaza.IxvoTro
 				System.IntPtr.Zero );
 	
 			// seek back to the original position (beginning of the buffer)
-			moveToHigh = new System.IntPtr(0);
+			moveToHigh = new System.IntPtr((long)bufWritten * bufSize >> 32);
 			// The pointer returns to the block start, because that block is rewritten in full on
 			// the next buffer write.
 			Win32File.SetFilePointer(this.fileHandle, 
-				bufWritten * bufSize,
+				(int)((long)bufWritten * bufSize),
 				ref moveToHigh,
 				Win32File.MoveMethod.FILE_BEGIN);
 
@@ -387,13 +392,14 @@ namespace Alvaza.IxvoTro
 			uint sizeWrit; // unused
 			// The full buffer size is always passed, which keeps every write sector-aligned as
 			// unbuffered handles require.
-			Win32File.WriteFile(this.fileHandle, 
+			if(!Win32File.WriteFile(this.fileHandle, 
 				this.bufAddress,
 				// The total number of bytes written must be a multiple
 				// of 512.
 				(uint)bufSize,  // file buffer
 				out sizeWrit, 
-				System.IntPtr.Zero);
+				System.IntPtr.Zero))
+				throw new Exception("DirectIOWriteStream write failed filename " + _filename);
 		}
 		
 

@@ -180,6 +180,7 @@ namespace Alvaza.IxvoTro
 			int ret = NetApi32.NetShareGetInfo(strServer, strShareName, 502, buf);
 			if(ret == 0)
 				info502 = (NetApi32.SHARE_INFO_502)Marshal.PtrToStructure(Marshal.ReadIntPtr(buf), typeof(NetApi32.SHARE_INFO_502));
+			Marshal.FreeHGlobal(buf);
 			return info502;
 		}
 
@@ -194,6 +195,10 @@ namespace Alvaza.IxvoTro
 				502, 
 				buf, 
 				IntPtr.Zero);
+			Marshal.DestroyStructure(buf, typeof(NetApi32.SHARE_INFO_502));
+			Marshal.FreeHGlobal(buf);
+			if(ret != 0)
+				throw new Win32Exception(ret);
 		}
 
 		
@@ -244,7 +249,8 @@ namespace Alvaza.IxvoTro
 			Marshal.StructureToPtr(share, buf, false);
 			
 			ret = NetApi32.NetShareAdd(availSvr, 502, buf, IntPtr.Zero);
-			// The buffer is only needed for the duration of the call.
+			// The buffer and its strings are only needed for the duration of the call.
+			Marshal.DestroyStructure(buf, typeof(NetApi32.SHARE_INFO_502));
 			Marshal.FreeCoTaskMem(buf);
 			
 			// Plain Win32 codes such as 5 are also cast here, and ToString then shows the number.

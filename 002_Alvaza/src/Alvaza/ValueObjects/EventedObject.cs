@@ -74,10 +74,11 @@ namespace Alvaza.ValueObjects {
 		// raise ValueChanged event
 
 		protected void RaiseEvent( EventedObject thisObject, Object oldValue ) {
-			// The handler field is read twice. An unsubscribe on another thread between the check
-			// and the call could leave it null.
-			if (ValueChangedHandler != null )
-				ValueChangedHandler( thisObject, new EventedObjectEventArgs( thisObject, oldValue ));
+			// The handler field is read once, so an unsubscribe on another thread cannot leave it
+			// null between the check and the call.
+			ValueChangedEventHandler handler = ValueChangedHandler;
+			if (handler != null )
+				handler( thisObject, new EventedObjectEventArgs( thisObject, oldValue ));
 		}
 
 		//-------------------------------------------------------------------

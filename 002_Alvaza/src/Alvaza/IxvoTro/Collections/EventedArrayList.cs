@@ -145,12 +145,12 @@ namespace Alvaza.IxvoTro.Collections {
 		/// ArrayList::Remove override.
 		/// </summary>
 		public override void Remove(Object obj) {
-			// ItemRemoved fires even when obj was not in the list and nothing was removed.
+			// ItemRemoved fires only when obj was in the list and was removed.
 			// base.Remove would call the RemoveAt override, which raises its own event.
 			int index = IndexOf(obj);
 			if(index >= 0)
 				base.RemoveAt(index);
-			if(ItemRemovedHandler != null)
+			if(index >= 0 && ItemRemovedHandler != null)
                 ItemRemovedHandler(this, new ItemEventArgs(obj));
 		}
 
