@@ -18,6 +18,18 @@ public class DirectIOTests : IDisposable
 		return Path.Combine(dir, name);
 	}
 
+	/// <summary>A sparse file whose only data is the given bytes at the given position.</summary>
+	string SparseFile(long at, byte[] data)
+	{
+		string file = Path.Combine(dir, "big");
+		using (FileStream stream = new FileStream(file, FileMode.Create))
+		{
+			stream.Seek(at, SeekOrigin.Begin);
+			stream.Write(data, 0, data.Length);
+		}
+		return file;
+	}
+
 	static byte[] Head(string file, int count)
 	{
 		byte[] head = new byte[count];
@@ -63,15 +75,10 @@ public class DirectIOTests : IDisposable
 	[Fact]
 	public void ReadsAndSeeksBeyondFourGigabytes()
 	{
-		string file = Path.Combine(dir, "big");
 		long at = (4L << 30) + 65536 - 10;
 		byte[] marker = new byte[20], read = new byte[20];
 		new Random(1).NextBytes(marker);
-		using (FileStream stream = new FileStream(file, FileMode.Create))
-		{
-			stream.Seek(at, SeekOrigin.Begin);
-			stream.Write(marker, 0, 20);
-		}
+		string file = SparseFile(at, marker);
 		using (DirectIOReadStream reader = DirectIOReadStream.CreateReadStream(file, FileShare.Read))
 		{
 			Assert.Equal(at, reader.Seek(at, SeekOrigin.Begin));
@@ -126,14 +133,9 @@ public class DirectIOTests : IDisposable
 	[Fact]
 	public void AppendsAndFlushesBeyondFourGigabytes()
 	{
-		string file = Path.Combine(dir, "big");
 		long at = (4L << 30) + 70000;
 		byte[] old = { 7, 7, 7 }, added = { 1, 2, 3, 4, 5 }, read = new byte[13];
-		using (FileStream stream = new FileStream(file, FileMode.Create))
-		{
-			stream.Seek(at - 3, SeekOrigin.Begin);
-			stream.Write(old, 0, 3);
-		}
+		string file = SparseFile(at - 3, old);
 		using (DirectIOWriteStream writer = DirectIOWriteStream.CreateWriteStreamAppend(file, at))
 		{
 			writer.Write(added, 0, 5);
