@@ -15,7 +15,7 @@ namespace ID3Net
 			this.genreId = id;
 			// The name is converted to ANSI, so characters outside the code page may not
 			// round-trip.
-			this.genreName = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(name);
+			this.genreName = (sbyte*)Marshal.StringToHGlobalAnsi(name);
 		}
 
 		public int Id
@@ -40,7 +40,7 @@ namespace ID3Net
 			set
 			{
 				Marshal.FreeHGlobal((System.IntPtr)this.genreName);
-				this.genreName = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+				this.genreName = (sbyte*)Marshal.StringToHGlobalAnsi(value);
 			}
 		}
 	}

@@ -17,22 +17,22 @@ namespace ID3Net
 		/// </summary>
 		public unsafe void Link(string filename)
 		{
-			sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(filename);
+			sbyte* ansiFileName = (sbyte*)Marshal.StringToHGlobalAnsi(filename);
 
 			try
 			{
 				// parse the mp3 file and locate the id3 header
-				Module.ID3_Link(this.m_ID3Tag, int8_Ptr, 65535);
+				Module.ID3_Link(this.m_ID3Tag, ansiFileName, 65535);
 
 				// Freed right after the native call returns, so the call must not keep the
 				// pointer.
-				Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+				Marshal.FreeHGlobal(new IntPtr(ansiFileName));
 			}
 			catch (Exception err)
 			{
-				if (int8_Ptr != null)
+				if (ansiFileName != null)
 				{
-					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					Marshal.FreeHGlobal(new IntPtr(ansiFileName));
 				}
 				throw err;
 			}
@@ -40,19 +40,19 @@ namespace ID3Net
 
 		public unsafe string Album {
 			set {
-				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+				sbyte* ansiValue = (sbyte*)Marshal.StringToHGlobalAnsi(value);
 
 				try
 				{
-					Module.ID3_AddAlbum(this.m_ID3Tag, int8_Ptr, true);
+					Module.ID3_AddAlbum(this.m_ID3Tag, ansiValue, true);
 
-					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					Marshal.FreeHGlobal(new IntPtr(ansiValue));
 				}
 				catch (Exception err)
 				{
-					if (int8_Ptr != null)
+					if (ansiValue != null)
 					{
-						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+						Marshal.FreeHGlobal(new IntPtr(ansiValue));
 					}
 					throw err;
 				}
@@ -61,19 +61,19 @@ namespace ID3Net
 
 		public unsafe string Year {
 			set {
-				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+				sbyte* ansiValue = (sbyte*)Marshal.StringToHGlobalAnsi(value);
 
 				try
 				{
-					Module.ID3_AddYear(this.m_ID3Tag, int8_Ptr, true);
+					Module.ID3_AddYear(this.m_ID3Tag, ansiValue, true);
 
-					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					Marshal.FreeHGlobal(new IntPtr(ansiValue));
 				}
 				catch (Exception err)
 				{
-					if (int8_Ptr != null)
+					if (ansiValue != null)
 					{
-						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+						Marshal.FreeHGlobal(new IntPtr(ansiValue));
 					}
 					throw err;
 				}
@@ -82,19 +82,19 @@ namespace ID3Net
 
 		public unsafe string Artist {
 			set {
-				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+				sbyte* ansiValue = (sbyte*)Marshal.StringToHGlobalAnsi(value);
 
 				try
 				{
-					Module.ID3_AddArtist(this.m_ID3Tag, int8_Ptr, true);
+					Module.ID3_AddArtist(this.m_ID3Tag, ansiValue, true);
 
-					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					Marshal.FreeHGlobal(new IntPtr(ansiValue));
 				}
 				catch (Exception err)
 				{
-					if (int8_Ptr != null)
+					if (ansiValue != null)
 					{
-						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+						Marshal.FreeHGlobal(new IntPtr(ansiValue));
 					}
 					throw err;
 				}
@@ -103,19 +103,19 @@ namespace ID3Net
 
 		public unsafe string Title {
 			set {
-				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+				sbyte* ansiValue = (sbyte*)Marshal.StringToHGlobalAnsi(value);
 
 				try
 				{
-					Module.ID3_AddTitle(this.m_ID3Tag, int8_Ptr, true);
+					Module.ID3_AddTitle(this.m_ID3Tag, ansiValue, true);
 
-					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					Marshal.FreeHGlobal(new IntPtr(ansiValue));
 				}
 				catch (Exception err)
 				{
-					if (int8_Ptr != null)
+					if (ansiValue != null)
 					{
-						Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+						Marshal.FreeHGlobal(new IntPtr(ansiValue));
 					}
 					throw err;
 				}
@@ -131,17 +131,17 @@ namespace ID3Net
 
 		public unsafe string GenreString {
 			set {
-				sbyte* int8_Ptr = (sbyte*)(void*)Marshal.StringToHGlobalAnsi(value);
+				sbyte* ansiValue = (sbyte*)Marshal.StringToHGlobalAnsi(value);
 
 				try
 				{
 					// Here the name is passed as text, unlike GenreNumber which passes a number.
-					Module.ID3_AddGenre(this.m_ID3Tag, int8_Ptr, true);
+					Module.ID3_AddGenre(this.m_ID3Tag, ansiValue, true);
 				}
 				finally
 				{
 					// Runs whether or not the call throws, so the buffer is freed exactly once.
-					Marshal.FreeHGlobal(new IntPtr((void*)int8_Ptr));
+					Marshal.FreeHGlobal(new IntPtr(ansiValue));
 				}
 			}
 		}
