@@ -107,13 +107,13 @@ namespace Alvaza.IxvoTro
             if (remote.StartsWith(@"\\"))
             {
 				this.remote = remote;
-                int num1 = Use(remote, domain, username, password);
-                if (num1 != OK)
+                int result = Use(remote, domain, username, password);
+                if (result != OK)
                 {
                     // An existing connection to the server under other credentials is accepted.
                     // Clearing remote keeps Dispose from cancelling a connection this object did
                     // not add.
-                    if (num1 == FailAlreadyConnected)
+                    if (result == FailAlreadyConnected)
                     {
 						this.remote = null;
                     }
@@ -121,7 +121,7 @@ namespace Alvaza.IxvoTro
                     {
                         // Any other failure throws from the constructor, so a using block never
                         // receives the instance to dispose.
-                        throw new Win32Exception(num1);
+                        throw new Win32Exception(result);
                     }
                 }
              }
@@ -136,10 +136,10 @@ namespace Alvaza.IxvoTro
             // of Dispose.
             if (remote != null)
             {
-                int num1 = Close(this.remote);
-                if (num1 != OK)
+                int result = Close(this.remote);
+                if (result != OK)
                 {
-                    throw new Win32Exception(num1);
+                    throw new Win32Exception(result);
                 }
             }
         }
@@ -158,12 +158,10 @@ namespace Alvaza.IxvoTro
             resource.LocalName  = null;
             resource.RemoteName = remote;
 			resource.Provider   = null;
-            string name1 = (((domain == null) || (domain.Length <= 0)) ? username : string.Format(@"{0}\{1}", domain, username));
+            string user = (((domain == null) || (domain.Length <= 0)) ? username : string.Format(@"{0}\{1}", domain, username));
 			// A null LocalName connects without a drive letter. Flags 0 means the connection is
 			// not remembered for later logons.
-			int num1 = WNetAddConnection2(ref resource, password, name1 , 0 );
-
-            return num1;
+			return WNetAddConnection2(ref resource, password, user, 0);
         }
         /// <summary>
         /// Closes the specified remote.
