@@ -67,7 +67,7 @@ namespace Alvaza.IxvoTro
 			Dacl dacl;
 			
 			// Existing entries are kept, and one more allow entry for the user is appended.
-			sd = SecurityDescriptor.GetFileSecurity(@folderName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+			sd = SecurityDescriptor.GetFileSecurity(folderName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
 		
 			//get dacl
 			dacl = sd.Dacl;
@@ -78,7 +78,7 @@ namespace Alvaza.IxvoTro
 			//add dacl to sd
 			sd.SetDacl(dacl);
 			//write sd
-			sd.SetFileSecurity(@folderName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+			sd.SetFileSecurity(folderName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
 
 		}
 
@@ -206,13 +206,13 @@ namespace Alvaza.IxvoTro
 		{	
 			NetApi32.SHARE_INFO_502 share = new NetApi32.SHARE_INFO_502();
 			share.shi502_netname = strShareName;
-			// Type 0 is STYPE_DISKTREE, a shared disk folder.
-			share.shi502_type = 0;
+			// A shared disk folder.
+			share.shi502_type = (uint)NetApi32.SHARE_TYPE.STYPE_DISKTREE;
 
 			if (bAdmin)
 			{
 				// A trailing $ hides the share from browse lists.
-				share.shi502_type = 0x80000000; //STYPE_SPECIAL;
+				share.shi502_type = (uint)NetApi32.SHARE_TYPE.STYPE_SPECIAL;
 	
 				// Tack a $ on the end of the share name to make it Admin
 				share.shi502_netname = share.shi502_netname + "$";
@@ -241,14 +241,11 @@ namespace Alvaza.IxvoTro
 
 			// Call the NetShareAdd function in Netapi32.dll
 			// to create the new share.
-			int ret = 0;
-
-
 			int size = Marshal.SizeOf(share);
 			IntPtr buf = Marshal.AllocCoTaskMem(size);
 			Marshal.StructureToPtr(share, buf, false);
 			
-			ret = NetApi32.NetShareAdd(availSvr, 502, buf, IntPtr.Zero);
+			int ret = NetApi32.NetShareAdd(availSvr, 502, buf, IntPtr.Zero);
 			// The buffer and its strings are only needed for the duration of the call.
 			Marshal.DestroyStructure(buf, typeof(NetApi32.SHARE_INFO_502));
 			Marshal.FreeCoTaskMem(buf);
@@ -267,8 +264,7 @@ namespace Alvaza.IxvoTro
                     availSvr = @"\\" + strServer;
 			}
 
-			int ret = 0;
-			ret = NetApi32.NetShareDel(availSvr, shareName, 0);
+			int ret = NetApi32.NetShareDel(availSvr, shareName, 0);
 			return (NetApi32.NetError) ret;
 
 		}
