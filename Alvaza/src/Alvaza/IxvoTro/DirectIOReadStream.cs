@@ -322,7 +322,7 @@ namespace Alvaza.IxvoTro
 
 		private bool HandleValid()
 		{
-			return !(((IntPtr)this.fileHandle).ToInt64() == (-1));
+			return !(this.fileHandle.ToInt64() == (-1));
 		}
 		
 

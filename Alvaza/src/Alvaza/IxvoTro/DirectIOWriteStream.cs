@@ -172,7 +172,6 @@ namespace Alvaza.IxvoTro
                         // SetFilePointer signals failure by returning 0xFFFFFFFF.
                         if(uint.MaxValue == result ) // -1 means an error
                         {
-                            uint errno = Win32File.GetLastError();
                             throw new Exception();
                         }
 
@@ -353,8 +352,8 @@ namespace Alvaza.IxvoTro
 				Win32Alloc.PageProtection.ReadWrite );
 			// Splits the existing length into whole blocks and an offset. For example, endOfFile
 			// 70000 gives block 1 and position 4464.
-			bufWritten = (int)(endOfFile / (long) bufSize);
-			bufPos = (int)(endOfFile % (long) bufSize);
+			bufWritten = (int)(endOfFile / bufSize);
+			bufPos = (int)(endOfFile % bufSize);
 
 			//
 			// seek to the read position
@@ -406,7 +405,7 @@ namespace Alvaza.IxvoTro
 		private bool HandleValid()
 		{
 			// CreateFile returns INVALID_HANDLE_VALUE (-1) on failure.
-			return !(((IntPtr)this.fileHandle).ToInt64() == (-1));
+			return !(this.fileHandle.ToInt64() == (-1));
 		}
 	}
 }

@@ -71,7 +71,7 @@ namespace Alvaza.IxvoTro
 			catch (Exception ee)
 			{
                 Trace.WriteLine(ee.ToString());
-				Trace.WriteLine(objectQuery.ToString());
+				Trace.WriteLine(objectQuery);
 				return null;
 			}
 			
